@@ -1,0 +1,135 @@
+using EnlistedPlayer.CustomClass;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.Core;
+using TaleWorlds.ObjectSystem;
+
+namespace EnlistedPlayer
+{
+    class PlayerJoinParty
+    {
+        public static void OnlyCompanionInPlayerParty(MobileParty joinedParty)
+        {
+            PartyBase mainParty = MobileParty.MainParty.Party;
+            foreach (TroopRosterElement tre in mainParty.MemberRoster.ToList())
+            {
+                if (tre.Character != null)
+                {
+                    if (!tre.Character.IsHero)
+                    {
+                        mainParty.AddElementToMemberRoster(tre.Character, -tre.Number, false);
+                        joinedParty.AddElementToMemberRoster(tre.Character, tre.Number, false);
+                    }
+                }
+            }
+        }
+        public static void EscortParty(MobileParty joinedParty)
+        {
+            ChangeKingdomAction.ApplyByJoinFactionAsMercenary(Clan.PlayerClan, joinedParty.ActualClan.Kingdom, 0, false);
+            MobileParty.MainParty.EnableAi();
+            MobileParty.MainParty.IgnoreByOtherPartiesTill(CampaignTime.DaysFromNow(14));
+            MobileParty.MainParty.SetMoveEscortParty(joinedParty);
+            PartyBase.MainParty.UpdateVisibilityAndInspected(true);
+            joinedParty.Party.SetAsCameraFollowParty();
+            PartyBase.MainParty.Visuals.SetMapIconAsDirty();
+            GameMenu.ExitToLast();
+            TriggerEnlistedMenu();
+            OnlyCompanionInPlayerParty(joinedParty);
+        }
+        public static void TriggerEnlistedMenu()
+        {
+            MapState mapState = (Game.Current.GameStateManager.ActiveState as MapState);
+            if (mapState != null && !mapState.AtMenu)
+            {
+                GameMenu.ActivateGameMenu("enlisted_player_menu");
+            }
+            else
+            {
+                GameMenu.SwitchToMenu("enlisted_player_menu");
+            }
+        }
+        public static void LeaveParty(MobileParty joinedParty)
+        {
+            ChangeKingdomAction.ApplyByLeaveKingdomAsMercenaryForNoPayment(Clan.PlayerClan, joinedParty.ActualClan.Kingdom, false);
+            if (MobileParty.MainParty != null && PartyBase.MainParty != null)
+            {
+                MobileParty.MainParty.IgnoreByOtherPartiesTill(CampaignTime.Now);
+                MobileParty.MainParty.ResetTargetParty();
+                MobileParty.MainParty.ResetAiBehaviorObject();
+                MobileParty.MainParty.ResetNavigationFace();
+                MobileParty.MainParty.SetMoveModeHold();
+                PartyBase.MainParty.UpdateVisibilityAndInspected(true);
+                PartyBase.MainParty.Visuals.SetMapIconAsDirty();
+                PlayerEncounter.Finish(true);
+                PartyBase.MainParty.SetAsCameraFollowParty();
+                GameMenu.ExitToLast();
+            }
+        }
+
+        public static List<ItemObject> GetWeapon(CharacterObject unit)
+        {
+            List<ItemObject> lists = new List<ItemObject>();
+
+            foreach (Equipment equipments in unit.BattleEquipments)
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    if (equipments[i].Item != null && !lists.Contains(equipments[i].Item))
+                    {
+                        lists.Add(equipments[i].Item);
+                    }
+                }
+            }
+            return lists;
+        }
+
+        public static List<ItemObject> GetArmor(CharacterObject unit)
+        {
+            List<ItemObject> lists = new List<ItemObject>();
+            for (int i = 5; i < 12; i++)
+            {
+                if (unit.FirstBattleEquipment[i].Item != null && !lists.Contains(unit.FirstBattleEquipment[i].Item))
+                {
+                    lists.Add(unit.FirstBattleEquipment[i].Item);
+                }
+            }
+            return lists;
+        }
+
+        public static void GiveEquipment(List<ItemObject> lists)
+        {
+            /// Give Weapon/Armor to player
+            /// One at a time
+            foreach (ItemObject list in lists)
+            {
+                PartyBase.MainParty.ItemRoster.AddToCounts(list, 1);
+            }
+        }
+
+        /// <summary>
+        /// Load the saved troop record
+        /// </summary>
+        /// <param name="lists"></param>
+        /// <returns></returns>
+        public static TroopRecord LoadRecord(List<string> lists)
+        {
+            TroopRecord troopRecord = null;
+            CharacterObject currentUnit = MBObjectManager.Instance.GetObject<CharacterObject>(lists[0]);
+            int.TryParse(lists[1], out int exp);
+            float intDays;
+            float.TryParse(lists[2], NumberStyles.Float, CultureInfo.InvariantCulture, out intDays);
+            CampaignTime joinedData = CampaignTime.Days(intDays);
+            MobileParty joinedParty = MobileParty.All.First(x => x.StringId == lists[3]);
+            int.TryParse(lists[4], out int killCount);
+            troopRecord = new TroopRecord(joinedParty, currentUnit);
+            troopRecord.exp = exp;
+            troopRecord.joinedDate = joinedData;
+            troopRecord.killCount = killCount;
+            return troopRecord;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EnlistedPlayer.Config
+{
+    class Config
+    {
+    }
+}
