@@ -17,6 +17,7 @@ namespace EnlistedPlayer
         protected override void OnSubModuleLoad()
         {
             base.OnSubModuleLoad();
+            LoadConfig();
         }
 
         public override void OnMissionBehaviourInitialize(Mission mission)

@@ -15,7 +15,7 @@ namespace EnlistedPlayer
         public XmlManager()
         {
         ///Current execution path
-        filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "CampaignSave\\");
+        filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "CampaignSave" + Path.DirectorySeparatorChar);
             if (!File.Exists(filePath))
             {
                 Directory.CreateDirectory(filePath);

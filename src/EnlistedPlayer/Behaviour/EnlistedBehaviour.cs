@@ -49,7 +49,7 @@ namespace EnlistedPlayer
         public void EnlistedSetUp(CampaignGameStarter campaignGameStarter)
         {
             xmlManager = new XmlManager();
-            if (xmlManager.XmlExists() && MobileParty.MainParty.Army != null && MobileParty.MainParty.Army.LeaderParty != MobileParty.MainParty)
+            if (xmlManager.XmlExists() && (MobileParty.MainParty.Army == null || MobileParty.MainParty.Army.LeaderParty != MobileParty.MainParty))
             {
                 _troopRecord = PlayerJoinParty.LoadRecord(xmlManager.LoadXml());
             }
