@@ -321,8 +321,8 @@ namespace TaleWorlds.CampaignSystem
 
         public static PlayerEncounter Current { get; internal set; }
 
-        public static void RestartPlayerEncounter(PartyBase defenderParty, PartyBase attackerParty, bool forcePlayerOutFromSettlement = true)
-            => Current = new PlayerEncounter { _battle = (defenderParty.MapEventSide ?? attackerParty.MapEventSide)?.MapEvent };
+        public static void RestartPlayerEncounter(PartyBase attackerParty, PartyBase defenderParty, bool forcePlayerOutFromSettlement = true)
+            => Current = new PlayerEncounter { _battle = attackerParty.MapEventSide?.MapEvent };
 
         /// <summary>
         /// Puts the player's party on that side of the battle
