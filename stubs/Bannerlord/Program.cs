@@ -154,7 +154,7 @@ namespace Bannerlord
             ConversationManager talk = Campaign.Current.ConversationManager;
             if (inquiry != null)
             {
-                Console.WriteLine($"Select {inquiry.DescriptionText} (select up to {inquiry.MaxSelectableOptionCount}, or cancel)");
+                Console.WriteLine($"{inquiry.DescriptionText} (select up to {inquiry.MaxSelectableOptionCount}, or cancel)".Trim());
                 List(inquiry.InquiryElements.Select(e => e.Title));
             }
             else if (talk.Token != null)
