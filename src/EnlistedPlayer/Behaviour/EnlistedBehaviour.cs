@@ -455,8 +455,7 @@ namespace EnlistedPlayer
                 {
                     PlayerJoinBattle(attacker, defender);
                 }
-
-                if (_troopRecord.joinedParty.Army != null && !_troopRecord.joinedParty.IsJoiningArmy)
+                else if (_troopRecord.joinedParty.Army != null && !_troopRecord.joinedParty.IsJoiningArmy)
                 {
                     if (_troopRecord.joinedParty.Army.Parties.Contains(attacker.MobileParty) || _troopRecord.joinedParty.Army.Parties.Contains(defender.MobileParty))
                     {
