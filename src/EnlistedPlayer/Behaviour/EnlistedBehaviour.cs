@@ -161,13 +161,13 @@ namespace EnlistedPlayer
                 Hero hero = Hero.OneToOneConversationHero;
                 int reln = (int)hero.GetRelationWithPlayer();
                 Clan playerClan = Clan.PlayerClan;
-                bool warKingom = playerClan.IsAtWarWith(hero.Clan);
-                bool warClan = false;
+                bool warClan = playerClan.IsAtWarWith(hero.Clan);
+                bool warKingdom = false;
                 if (hero.Clan != null && hero.Clan.Kingdom != null)
                 {
-                    warClan = playerClan.IsAtWarWith(hero.Clan.Kingdom);
+                    warKingdom = playerClan.IsAtWarWith(hero.Clan.Kingdom);
                 }
-                return hero.IsNoble && hero.IsPartyLeader && playerClan.Kingdom == null && !warKingom && !warClan && reln > 0 && playerClan.Tier < 5;
+                return hero.IsNoble && hero.IsPartyLeader && playerClan.Kingdom == null && !warClan && !warKingdom && reln > 0 && playerClan.Tier < 5;
             }, null, 100, null);
             campaignGameStarter.AddDialogLine("join_party_response", "join_party_response", "join_party_choice", npcAsk.ToString(), () => true, null, 100, null);
 
