@@ -72,62 +72,61 @@ namespace EnlistedPlayer
 
         public static List<ItemObject> GetWeapon(CharacterObject unit)
         {
-            List<ItemObject> lists = new List<ItemObject>();
+            List<ItemObject> weapons = new List<ItemObject>();
 
-            foreach (Equipment equipments in unit.BattleEquipments)
+            foreach (Equipment equipment in unit.BattleEquipments)
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    if (equipments[i].Item != null && !lists.Contains(equipments[i].Item))
+                    if (equipment[i].Item != null && !weapons.Contains(equipment[i].Item))
                     {
-                        lists.Add(equipments[i].Item);
+                        weapons.Add(equipment[i].Item);
                     }
                 }
             }
-            return lists;
+            return weapons;
         }
 
         public static List<ItemObject> GetArmor(CharacterObject unit)
         {
-            List<ItemObject> lists = new List<ItemObject>();
+            List<ItemObject> armors = new List<ItemObject>();
             for (int i = 5; i < 12; i++)
             {
-                if (unit.FirstBattleEquipment[i].Item != null && !lists.Contains(unit.FirstBattleEquipment[i].Item))
+                if (unit.FirstBattleEquipment[i].Item != null && !armors.Contains(unit.FirstBattleEquipment[i].Item))
                 {
-                    lists.Add(unit.FirstBattleEquipment[i].Item);
+                    armors.Add(unit.FirstBattleEquipment[i].Item);
                 }
             }
-            return lists;
+            return armors;
         }
 
-        public static void GiveEquipment(List<ItemObject> lists)
+        public static void GiveEquipment(List<ItemObject> items)
         {
             /// Give Weapon/Armor to player
             /// One at a time
-            foreach (ItemObject list in lists)
+            foreach (ItemObject item in items)
             {
-                PartyBase.MainParty.ItemRoster.AddToCounts(list, 1);
+                PartyBase.MainParty.ItemRoster.AddToCounts(item, 1);
             }
         }
 
         /// <summary>
         /// Load the saved troop record
         /// </summary>
-        /// <param name="lists"></param>
+        /// <param name="values"></param>
         /// <returns></returns>
-        public static TroopRecord LoadRecord(List<string> lists)
+        public static TroopRecord LoadRecord(List<string> values)
         {
-            TroopRecord troopRecord = null;
-            CharacterObject currentUnit = MBObjectManager.Instance.GetObject<CharacterObject>(lists[0]);
-            int.TryParse(lists[1], out int exp);
-            float intDays;
-            float.TryParse(lists[2], NumberStyles.Float, CultureInfo.InvariantCulture, out intDays);
-            CampaignTime joinedData = CampaignTime.Days(intDays);
-            MobileParty joinedParty = MobileParty.All.First(x => x.StringId == lists[3]);
-            int.TryParse(lists[4], out int killCount);
-            troopRecord = new TroopRecord(joinedParty, currentUnit);
+            CharacterObject currentUnit = MBObjectManager.Instance.GetObject<CharacterObject>(values[0]);
+            int.TryParse(values[1], out int exp);
+            float days;
+            float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out days);
+            CampaignTime joinedDate = CampaignTime.Days(days);
+            MobileParty joinedParty = MobileParty.All.First(x => x.StringId == values[3]);
+            int.TryParse(values[4], out int killCount);
+            TroopRecord troopRecord = new TroopRecord(joinedParty, currentUnit);
             troopRecord.exp = exp;
-            troopRecord.joinedDate = joinedData;
+            troopRecord.joinedDate = joinedDate;
             troopRecord.killCount = killCount;
             return troopRecord;
         }

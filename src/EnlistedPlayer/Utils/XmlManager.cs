@@ -57,13 +57,13 @@ namespace EnlistedPlayer
         {
             XDocument xDoc = XDocument.Load(campaignFilePath);
             XElement xRoot = xDoc.Element("root");
-            List<string> lists = new List<string>();
-            lists.Add(xRoot.Element("currentUnit").Value);
-            lists.Add(xRoot.Element("exp").Value);
-            lists.Add(xRoot.Element("joinedDate").Value);
-            lists.Add(xRoot.Element("joinedParty").Value);
-            lists.Add(xRoot.Element("killCount").Value);
-            return lists;
+            List<string> values = new List<string>();
+            values.Add(xRoot.Element("currentUnit").Value);
+            values.Add(xRoot.Element("exp").Value);
+            values.Add(xRoot.Element("joinedDate").Value);
+            values.Add(xRoot.Element("joinedParty").Value);
+            values.Add(xRoot.Element("killCount").Value);
+            return values;
         }
     }
 }
