@@ -174,7 +174,7 @@ namespace EnlistedPlayer
             campaignGameStarter.AddPlayerLine("join_party_choice", "join_party_choice", "join_party_confirm", yes.ToString(), () => true, null, 100, null, null);
             campaignGameStarter.AddPlayerLine("join_party_choice", "join_party_choice", "join_party_cancel", cancel.ToString(), () => true, null, 100, null, null);
             campaignGameStarter.AddDialogLine("join_party_cancel", "join_party_cancel", "lord_pretalk", "...", null, null, 100, null);
-            campaignGameStarter.AddDialogLine("join_party_confirm", "join_party_confirm", "join_party_select", selection.ToString(), () => true, new ConversationSentence.OnConsequenceDelegate(UnitSelection), 100, null);
+            campaignGameStarter.AddDialogLine("join_party_confirm", "join_party_confirm", "join_party_select", selection.ToString(), () => true, UnitSelection, 100, null);
             campaignGameStarter.AddDialogLine("join_party_select", "join_party_select", "close_window", confirm.ToString(), () => _troopRecord != null, null, 100, null);
             campaignGameStarter.AddDialogLine("join_party_select", "join_party_select", "lord_pretalk", "...", () => _troopRecord == null, null, 100, null);
 
@@ -223,13 +223,13 @@ namespace EnlistedPlayer
             {
                 if (hero.Culture != null)
                 {
-                    CharacterObject unit = (CharacterObject)hero.Culture.BasicTroop;
+                    CharacterObject unit = hero.Culture.BasicTroop;
                     ImageIdentifier image = new ImageIdentifier(CharacterCode.CreateFrom(unit));
                     items.Add(new InquiryElement(unit, unit.Name.ToString(), image));
 
                     if (Clan.PlayerClan.Tier > 2)
                     {
-                        unit = (CharacterObject)hero.Culture.EliteBasicTroop;
+                        unit = hero.Culture.EliteBasicTroop;
                         image = new ImageIdentifier(CharacterCode.CreateFrom(unit));
                         items.Add(new InquiryElement(unit, unit.Name.ToString(), image));
                     }
@@ -250,7 +250,7 @@ namespace EnlistedPlayer
 
                 MobileParty.MainParty.IgnoreByOtherPartiesTill(CampaignTime.DaysFromNow(14));
                 MobileParty.MainParty.SetMoveEscortParty(_troopRecord.joinedParty);
-                FieldInfo _lastCalculatedFinalSpeed = (FieldInfo)Util.GetInstanceField<MobileParty>(MobileParty.MainParty, "_lastCalculatedFinalSpeed");
+                FieldInfo _lastCalculatedFinalSpeed = Util.GetInstanceField<MobileParty>(MobileParty.MainParty, "_lastCalculatedFinalSpeed");
                 _lastCalculatedFinalSpeed.SetValue(MobileParty.MainParty, _troopRecord.joinedParty.LastCachedSpeed + 2f);
                 if (Campaign.Current.KingdomManager.PlayerMercenaryServiceNextRenewDay < (Campaign.CurrentTime - 20f))
                 {
@@ -365,15 +365,15 @@ namespace EnlistedPlayer
             CustomMarketData marketData = new CustomMarketData();
             InventoryManager.InventoryCategoryType rightInventoryOwnerType = InventoryManager.InventoryCategoryType.None;
             inventoryLogic.Initialize(partyInventory, playerAssets, true, true, character, rightInventoryOwnerType, marketData, false, null);
-            InventoryListener inventoryListener = new CustomClass.CustomInventoryListener(_troopRecord.joinedParty);
+            InventoryListener inventoryListener = new CustomInventoryListener(_troopRecord.joinedParty);
             inventoryLogic.SetInventoryListener(inventoryListener);
-            inventoryLogic.SetDoneLogicDelegate(new InventoryManager.DoneLogicExtrasDelegate(AfterTrade));
+            inventoryLogic.SetDoneLogicDelegate(AfterTrade);
             var state = Game.Current.GameStateManager.CreateState<InventoryState>();
             state.InitializeLogic(inventoryLogic);
             Game.Current.GameStateManager.PushState(state, 0);
-            FieldInfo _currentMode = (FieldInfo)Util.GetInstanceField<InventoryManager>(InventoryManager.Instance, "_currentMode");
+            FieldInfo _currentMode = Util.GetInstanceField<InventoryManager>(InventoryManager.Instance, "_currentMode");
             _currentMode.SetValue(InventoryManager.Instance, InventoryMode.Trade);
-            FieldInfo _inventoryLogic = (FieldInfo)Util.GetInstanceField<InventoryManager>(InventoryManager.Instance, "_inventoryLogic");
+            FieldInfo _inventoryLogic = Util.GetInstanceField<InventoryManager>(InventoryManager.Instance, "_inventoryLogic");
             _inventoryLogic.SetValue(InventoryManager.Instance, inventoryLogic);
         }
 

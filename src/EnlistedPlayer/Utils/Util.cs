@@ -4,7 +4,7 @@ namespace EnlistedPlayer
 {
     class Util
     {
-        internal static object GetInstanceProperty<T>(T instance, string propertyName)
+        internal static PropertyInfo GetInstanceProperty<T>(T instance, string propertyName)
         {
             BindingFlags bindFlags
                 = BindingFlags.Instance
@@ -17,7 +17,7 @@ namespace EnlistedPlayer
 
         }
 
-        internal static object GetInstanceField<T>(T instance, string fieldName)
+        internal static FieldInfo GetInstanceField<T>(T instance, string fieldName)
         {
             BindingFlags bindFlags
                = BindingFlags.Instance
