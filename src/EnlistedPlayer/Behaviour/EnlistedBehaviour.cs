@@ -313,8 +313,7 @@ namespace EnlistedPlayer
         private List<InquiryElement> GetUnitUpgradeOptions()
         {
             List<InquiryElement> items = new List<InquiryElement>();
-            CharacterObject characterObject = _troopRecord.currentUnit;
-            foreach (CharacterObject unit in characterObject.UpgradeTargets)
+            foreach (CharacterObject unit in _troopRecord.currentUnit.UpgradeTargets)
             {
                 ImageIdentifier image = new ImageIdentifier(CharacterCode.CreateFrom(unit));
                 items.Add(new InquiryElement(unit, unit.Name.ToString() + " : " + unit.DefaultFormationClass.ToString(), image));
@@ -346,8 +345,7 @@ namespace EnlistedPlayer
         private List<InquiryElement> GetWeaponOptions()
         {
             List<InquiryElement> items = new List<InquiryElement>();
-            List<ItemObject> _weapons = PlayerJoinParty.GetWeapon(_troopRecord.currentUnit);
-            foreach (ItemObject weapon in _weapons)
+            foreach (ItemObject weapon in PlayerJoinParty.GetWeapon(_troopRecord.currentUnit))
             {
                 ImageIdentifier image = new ImageIdentifier(weapon);
                 items.Add(new InquiryElement(weapon, weapon.Name.ToString() + " : " + weapon.ItemType.ToString(), image));
@@ -428,10 +426,10 @@ namespace EnlistedPlayer
                     d100 += ((playerCharmSkill / 20) * (1 + (daysJoined / 100)));
                     if (d100 >= 100)
                     {
-                        int num = r.Next(troop.Number / 2);
-                        _troopRecord.joinedParty.AddElementToMemberRoster(troop.Character, -num);
-                        MobileParty.MainParty.AddElementToMemberRoster(troop.Character, num);
-                        deserterCount += num;
+                        int deserters = r.Next(troop.Number / 2);
+                        _troopRecord.joinedParty.AddElementToMemberRoster(troop.Character, -deserters);
+                        MobileParty.MainParty.AddElementToMemberRoster(troop.Character, deserters);
+                        deserterCount += deserters;
                     }
                 }
             }

@@ -15,14 +15,14 @@ namespace EnlistedPlayer
         public static void OnlyCompanionInPlayerParty(MobileParty joinedParty)
         {
             PartyBase mainParty = MobileParty.MainParty.Party;
-            foreach (TroopRosterElement tre in mainParty.MemberRoster.ToList())
+            foreach (TroopRosterElement troop in mainParty.MemberRoster.ToList())
             {
-                if (tre.Character != null)
+                if (troop.Character != null)
                 {
-                    if (!tre.Character.IsHero)
+                    if (!troop.Character.IsHero)
                     {
-                        mainParty.AddElementToMemberRoster(tre.Character, -tre.Number, false);
-                        joinedParty.AddElementToMemberRoster(tre.Character, tre.Number, false);
+                        mainParty.AddElementToMemberRoster(troop.Character, -troop.Number, false);
+                        joinedParty.AddElementToMemberRoster(troop.Character, troop.Number, false);
                     }
                 }
             }
